@@ -37,7 +37,14 @@ namespace JetBrains.Launcher.Msil
     {
       if (!string.IsNullOrEmpty(ownpath))
       {
-        _resources = new ZipFile(ownpath);
+        try
+        {
+          _resources = new ZipFile(ownpath);
+        }
+        catch (ZipException)
+        {
+          // No resource archive is appended to the file: there are no resources
+        }
       }
 
       RawProductName = TryGetResourceString(IDR_PRODUCT_NAME);
