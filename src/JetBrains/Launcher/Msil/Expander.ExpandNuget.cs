@@ -20,7 +20,7 @@ namespace JetBrains.Launcher.Msil
       {
         // A deflated entry's stream cannot seek, and ZipFile needs one
         var streamPackage = new MemoryStream();
-        using (var streamInput = zipfile.GetInputStream(zentryPackage))
+        using (var streamInput = zipfile.GetInputStream(zentry))
           streamInput.CopyTo(streamPackage);
 
         using (var zipPackage = new ZipFile(streamPackage))
@@ -50,7 +50,8 @@ namespace JetBrains.Launcher.Msil
       }
       catch (Exception ex)
       {
-        Message.ShowError(string.Format("Could not expand the NuGet package “{0}” of “{1}” into the file “{2}”. {3}", sPackageRel, zentry.Name, sFileRel, ex.Message));
+        // Names the package when it cannot be read, else the file that cannot be written
+        Message.ShowError(string.Format("Could not expand the NuGet package file “{0}”. {1}", sFileRel, ex.Message));
         return false;
       }
       return true;
