@@ -8,6 +8,7 @@ using ICSharpCode.SharpZipLib.Zip;
 using Xunit;
 using StreamUtils = launcher::ICSharpCode.SharpZipLib.Core.StreamUtils;
 using WindowsPathUtils = launcher::ICSharpCode.SharpZipLib.Core.WindowsPathUtils;
+using LauncherCompressionMethod = launcher::ICSharpCode.SharpZipLib.Zip.CompressionMethod;
 
 namespace Launcher.Tests
 {
@@ -32,6 +33,7 @@ namespace Launcher.Tests
     private static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
     private static readonly string TestsFile = Path.Combine(Bin, "Launcher.Tests.dll");
     private static readonly string ByFile = "/Launcher::AssemblyFile:" + TestsFile;
+    private static readonly DateTime Stamp = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc);
 
     private readonly string _temp = Path.Combine(Path.GetTempPath(), "launcher-tests-" + Guid.NewGuid().ToString("N"));
     private readonly string _content;
@@ -52,6 +54,7 @@ namespace Launcher.Tests
       {
         sExe = Path.Combine(_temp, "Product.exe");
         File.WriteAllBytes(sExe, File.ReadAllBytes(Path.Combine(Bin, "Launcher.exe")).Concat(resources).ToArray());
+        File.SetLastWriteTimeUtc(sExe, Stamp);
         File.Copy(Path.Combine(Bin, "ICSharpCode.SharpZipLib.dll"), Path.Combine(_temp, "ICSharpCode.SharpZipLib.dll"), true);
       }
       var psi = new ProcessStartInfo("mono", string.Join(" ", new[] {sExe}.Concat(args).Select(s => "\"" + s + "\"")))
@@ -155,9 +158,7 @@ namespace Launcher.Tests
       var sKept = Path.Combine(_content, "Kept.txt");
       Directory.CreateDirectory(_content);
       File.WriteAllText(sKept, "old!");
-      var stamp = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-      File.SetLastWriteTimeUtc(sKept, stamp);
-      Directory.SetLastWriteTimeUtc(_content, stamp);
+      File.SetLastWriteTimeUtc(sKept, Stamp);
       var text = Encoding.ASCII.GetBytes("new!");
       var resources = Zip(Content(("Kept.(PCFAction SaveFile).txt", text), ("Flag.(PCFAction Bogus SaveFile).txt", text),
                                   ("Twice.(PCFAction SaveFile).txt", text), ("TWICE.(PCFAction SaveFile).txt", text)),
@@ -227,6 +228,13 @@ namespace Launcher.Tests
       StreamUtils.Copy(new Trickle(new byte[300]), destination, new byte[128]);
       Assert.Equal(300, destination.Length);
       Assert.Throws<ArgumentException>(() => StreamUtils.Copy(new MemoryStream(), destination, new byte[127]));
+    }
+
+    [Fact]
+    public void CompressionMethodsKeepTheirZipCodes()
+    {
+      foreach (var sName in Enum.GetNames(typeof(LauncherCompressionMethod)))
+        Assert.Equal((int)Enum.Parse(typeof(CompressionMethod), sName), (int)Enum.Parse(typeof(LauncherCompressionMethod), sName));
     }
 
     [Theory]

@@ -19,7 +19,7 @@ namespace ICSharpCode.SharpZipLib.Zip
 		/// <summary>
 		/// The entry is bzip2 compressed
 		/// </summary>
-		BZip2 = 11,
+		BZip2 = 12,
 
 		/// <summary>
 		///  Defined by Winzip AES encryption.

@@ -54,7 +54,7 @@ namespace JetBrains.Launcher.Msil
         mapFileProps[sRelative] = new LengthAndStamp {Length = fiExpandedFile.Length, Stamp = fiExpandedFile.LastWriteTimeUtc};
       }
 
-      var stampExpected = diContentRoot.LastWriteTimeUtc;
+      var stampExpected = File.GetLastWriteTimeUtc(env.OwnPath);
 
       var stampOfFileOrResource = stampExpected;
       using (var stream = TryGetProductContentResource(env))
@@ -152,8 +152,8 @@ namespace JetBrains.Launcher.Msil
 
       // The identity is only 8 bytes.
       var identityBytes = new byte[8];
-      var identityStream = env.ResourceValues.TryGetResourceStream(ResourceValues.IDR_IDENTITY);
-      identityStream?.Read(identityBytes, 0, identityBytes.Length);
+      using (var identityStream = env.ResourceValues.TryGetResourceStream(ResourceValues.IDR_IDENTITY))
+        identityStream?.Read(identityBytes, 0, identityBytes.Length);
       var wsIdentity = BitConverter.ToString(identityBytes).Replace("-", "");
 
       wsTempFolderPath = Path.Combine(wsTempFolderPath, env.CompanyName);
