@@ -8,6 +8,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 namespace JetBrains.Launcher.Msil
 {
@@ -40,7 +41,7 @@ namespace JetBrains.Launcher.Msil
 		/// Keys are kept in arrival order with duplicates included, and FindValue returns the
 		/// earliest one.
 		/// </summary>
-		private readonly IList<CommandLine.CommandKey> _commandkeys = new List<CommandLine.CommandKey>();
+		private readonly IList<CommandKey> _commandkeys = new List<CommandKey>();
 		public CommandLine(string[] argsRealCommandLine, ResourceValues resourcer)
 		{
 			if (resourcer == null)
@@ -54,7 +55,7 @@ namespace JetBrains.Launcher.Msil
 			// Only switches parsed from the real arguments can suppress the resource, because the
 			// stuffed list has not been read yet. When the argument array is null nothing is
 			// parsed, so the resource is always read in that case.
-			if (!this.ContainsKey(CommandLine.CMDLINE_NAMESPACE_LAUNCHER, CommandLine.CMDLINE_NAME_NO_STUFFED_CMDLINE))
+			if (!this.ContainsKey(CMDLINE_NAMESPACE_LAUNCHER, CMDLINE_NAME_NO_STUFFED_CMDLINE))
 			{
 				string[] argsFromStuffedCommandLine = this.GetArgsFromStuffedCommandLine(resourcer);
 				this.FillCommandLineArgs(argsFromStuffedCommandLine);
@@ -66,20 +67,20 @@ namespace JetBrains.Launcher.Msil
 		/// </summary>
 		public string FindValue(string @namespace, string name)
 		{
-			foreach (CommandLine.CommandKey current in this._commandkeys)
+			foreach (CommandKey key in this._commandkeys)
 			{
-				if (string.Equals(current.Namespace, @namespace, StringComparison.InvariantCultureIgnoreCase) && string.Equals(current.Name, name, StringComparison.InvariantCultureIgnoreCase))
+				if (string.Equals(key.Namespace, @namespace, StringComparison.InvariantCultureIgnoreCase) && string.Equals(key.Name, name, StringComparison.InvariantCultureIgnoreCase))
 				{
-					return current.Value;
+					return key.Value;
 				}
 			}
 			return null;
 		}
 		private bool ContainsKey(string ns, string name)
 		{
-			foreach (CommandLine.CommandKey current in this._commandkeys)
+			foreach (CommandKey key in this._commandkeys)
 			{
-				if (string.Equals(current.Namespace, ns, StringComparison.InvariantCultureIgnoreCase) && string.Equals(current.Name, name, StringComparison.InvariantCultureIgnoreCase))
+				if (string.Equals(key.Namespace, ns, StringComparison.InvariantCultureIgnoreCase) && string.Equals(key.Name, name, StringComparison.InvariantCultureIgnoreCase))
 				{
 					return true;
 				}
@@ -88,11 +89,9 @@ namespace JetBrains.Launcher.Msil
 		}
 		private void FillCommandLineArgs(string[] args)
 		{
-			string[] array = args;
-			for (int i = 0; i < array.Length; i++)
+			foreach (string arg in args)
 			{
-				string arg = array[i];
-				CommandLine.CommandKey? commandKey = CommandLine.TryParseLauncherArg(arg);
+				CommandKey? commandKey = TryParseLauncherArg(arg);
 				if (commandKey.HasValue)
 				{
 					this._commandkeys.Add(commandKey.Value);
@@ -101,32 +100,32 @@ namespace JetBrains.Launcher.Msil
 		}
 		private unsafe string[] GetArgsFromStuffedCommandLine(ResourceValues resourcer)
 		{
-			string[] array = null;
+			string[] args = null;
 			using (Stream stream = resourcer.TryGetResourceStream(ResourceValues.IDR_STUFFED_COMMAND_LINE))
 			{
 				if (stream != null)
 				{
 					// Each UTF-16 char takes two bytes, so an odd length cannot be split into
 					// chars, and an empty resource has no terminator.
-					if (stream.Length % 2L != 0L || stream.Length == 0L)
+					if (stream.Length % 2 != 0 || stream.Length == 0)
 					{
 						Message.ShowError("Cannot read the stuffed command line. The resource size is expected to hold a whole number of UTF16 chars.");
-						array = new string[0];
+						args = new string[0];
 					}
 					else
 					{
-						byte[] array2 = new byte[stream.Length];
-						stream.Read(array2, 0, array2.Length);
-						fixed (byte* ptr = array2)
+						byte[] bytes = new byte[stream.Length];
+						stream.Read(bytes, 0, bytes.Length);
+						fixed (byte* pBytes = bytes)
 						{
-							char* ptr2 = (char*)ptr;
-							char* ptr3 = (char*)(ptr + array2.Length);
+							char* pChar = (char*)pBytes;
+							char* pEnd = (char*)(pBytes + bytes.Length);
 							// The last char must be zero so that the scan below, which stops at
 							// each zero char, never runs past the buffer.
-							if (ptr3[-1] != '\0')
+							if (pEnd[-1] != '\0')
 							{
 								Message.ShowError("Cannot read the stuffed command line. The resource is expected to be zero-char-terminated.");
-								array = new string[0];
+								args = new string[0];
 							}
 							else
 							{
@@ -135,13 +134,13 @@ namespace JetBrains.Launcher.Msil
 								// four chars: the loop reads A and skips two chars, then reads B
 								// and skips two, and ends with [A, B]. Two zero chars in a row
 								// yield an empty string, which parsing later drops.
-								while (ptr2 < ptr3)
+								while (pChar < pEnd)
 								{
-									string text = new string(ptr2);
-									ptr2 += text.Length + 1;
-									list.Add(text);
+									string arg = new string(pChar);
+									pChar += arg.Length + 1;
+									list.Add(arg);
 								}
-								array = list.ToArray();
+								args = list.ToArray();
 							}
 						}
 					}
@@ -149,10 +148,10 @@ namespace JetBrains.Launcher.Msil
 				else
 				{
 					// A missing resource is not an error; it adds no switches.
-					array = new string[0];
+					args = new string[0];
 				}
 			}
-			return array;
+			return args;
 		}
 		/// <summary>
 		/// Returns null for anything not starting with / or - followed by Launcher:: in any case.
@@ -160,53 +159,53 @@ namespace JetBrains.Launcher.Msil
 		/// /Launcher::Mode:InvokeMethod gives Mode and InvokeMethod, -launcher::NoSplash gives
 		/// NoSplash with an empty value, and any later colons stay in the value.
 		/// </summary>
-		private static CommandLine.CommandKey? TryParseLauncherArg(string arg)
+		private static CommandKey? TryParseLauncherArg(string arg)
 		{
 			if (string.IsNullOrWhiteSpace(arg))
 			{
 				return null;
 			}
-			int num = 0;
-			if (arg[num] != '/' && arg[num] != '-')
+			int iPos = 0;
+			if (arg[iPos] != '/' && arg[iPos] != '-')
 			{
 				return null;
 			}
-			num++;
+			iPos++;
 			// The length checks before each Compare keep the index and count inside arg.
-			if (arg.Length < num + CommandLine.CMDLINE_NAMESPACE_LAUNCHER.Length)
+			if (arg.Length < iPos + CMDLINE_NAMESPACE_LAUNCHER.Length)
 			{
 				return null;
 			}
-			if (System.Globalization.CultureInfo.InvariantCulture.CompareInfo.Compare(arg, num, CommandLine.CMDLINE_NAMESPACE_LAUNCHER.Length, CommandLine.CMDLINE_NAMESPACE_LAUNCHER, 0, CommandLine.CMDLINE_NAMESPACE_LAUNCHER.Length, System.Globalization.CompareOptions.IgnoreCase) != 0)
+			if (CultureInfo.InvariantCulture.CompareInfo.Compare(arg, iPos, CMDLINE_NAMESPACE_LAUNCHER.Length, CMDLINE_NAMESPACE_LAUNCHER, 0, CMDLINE_NAMESPACE_LAUNCHER.Length, CompareOptions.IgnoreCase) != 0)
 			{
 				return null;
 			}
-			num += CommandLine.CMDLINE_NAMESPACE_LAUNCHER.Length;
-			if (arg.Length < num + 2)
+			iPos += CMDLINE_NAMESPACE_LAUNCHER.Length;
+			if (arg.Length < iPos + 2)
 			{
 				return null;
 			}
-			if (System.Globalization.CultureInfo.InvariantCulture.CompareInfo.Compare(arg, num, 2, "::", 0, 2, System.Globalization.CompareOptions.IgnoreCase) != 0)
+			if (CultureInfo.InvariantCulture.CompareInfo.Compare(arg, iPos, 2, "::", 0, 2, CompareOptions.IgnoreCase) != 0)
 			{
 				return null;
 			}
-			num += 2;
-			int num2 = arg.IndexOf(':', num);
-			if (num2 < 0)
+			iPos += 2;
+			int iColon = arg.IndexOf(':', iPos);
+			if (iColon < 0)
 			{
-				return new CommandLine.CommandKey?(new CommandLine.CommandKey
+				return new CommandKey
 				{
-					Namespace = CommandLine.CMDLINE_NAMESPACE_LAUNCHER,
-					Name = arg.Substring(num),
+					Namespace = CMDLINE_NAMESPACE_LAUNCHER,
+					Name = arg.Substring(iPos),
 					Value = ""
-				});
+				};
 			}
-			return new CommandLine.CommandKey?(new CommandLine.CommandKey
+			return new CommandKey
 			{
-				Namespace = CommandLine.CMDLINE_NAMESPACE_LAUNCHER,
-				Name = arg.Substring(num, num2 - num),
-				Value = arg.Substring(num2 + 1)
-			});
+				Namespace = CMDLINE_NAMESPACE_LAUNCHER,
+				Name = arg.Substring(iPos, iColon - iPos),
+				Value = arg.Substring(iColon + 1)
+			};
 		}
 		private struct CommandKey
 		{
