@@ -56,7 +56,6 @@ namespace JetBrains.Launcher.Msil
 
       var stampExpected = File.GetLastWriteTimeUtc(env.OwnPath);
 
-      var stampOfFileOrResource = stampExpected;
       using (var stream = TryGetProductContentResource(env))
       {
         if (stream == null)
@@ -71,7 +70,7 @@ namespace JetBrains.Launcher.Msil
             {
               if (!ExpandIfNeeded_ContentEntry(zentry, zipfile, diContentRoot, 
                                                usedFiles, mapFileProps,
-                                               stampOfFileOrResource)) return null;
+                                               stampExpected)) return null;
             }
           }
         }
@@ -95,8 +94,7 @@ namespace JetBrains.Launcher.Msil
       }
       if ((nameAndFlags.ExpansionFlags & ExpansionFlags.ExpandNuget) != 0)
       {
-        var expandNuget = ExpandIfNeeded_ContentEntry_ExpandNuget(zentry, zipfile, diBase, nameAndFlags.Name, zentry, hashUsedFilesRel);
-        if(expandNuget == false)
+        if (!ExpandIfNeeded_ContentEntry_ExpandNuget(zentry, zipfile, diBase, nameAndFlags.Name, zentry, hashUsedFilesRel))
           return false;
       }
 

@@ -19,7 +19,7 @@ namespace JetBrains.Launcher.Msil
     {
       try
       {
-        return (int)(uint)Run(args);
+        return (int)Run(args);
       }
       catch (Exception e)
       {
@@ -94,7 +94,7 @@ namespace JetBrains.Launcher.Msil
     private static uint LoadAndRun_Invoke(CEnvironment env, AppDomain appdomain)
     {
       var sTarget = env.CommandLine.FindValue(CommandLine.CMDLINE_NAMESPACE_LAUNCHER, CommandLine.CMDLINE_NAME_TARGET) ?? "";
-      var appendLine = new StringBuilder();
+      var sbErrors = new StringBuilder();
       if (string.Equals(sTarget, CommandLine.CMDLINE_VALUE_TARGET_ASSEMBLY, StringComparison.InvariantCultureIgnoreCase) || string.IsNullOrWhiteSpace(sTarget))
       {
         var sAssemblyName = env.CommandLine.FindValue(CommandLine.CMDLINE_NAMESPACE_LAUNCHER, CommandLine.CMDLINE_NAME_ASSEMBLY_NAME);
@@ -104,24 +104,24 @@ namespace JetBrains.Launcher.Msil
         // verify required
         if (string.IsNullOrWhiteSpace(sAssemblyName) && string.IsNullOrWhiteSpace(sAssemblyFile))
         {
-          appendLine.AppendLine("Either assembly name or assembly file path must be specified.");
+          sbErrors.AppendLine("Either assembly name or assembly file path must be specified.");
         }
         if (!string.IsNullOrWhiteSpace(sAssemblyName) && !string.IsNullOrWhiteSpace(sAssemblyFile))
         {
-          appendLine.AppendLine("Both assembly name and assembly file path cannot be specified at the same time.");
+          sbErrors.AppendLine("Both assembly name and assembly file path cannot be specified at the same time.");
         }
         if (string.IsNullOrWhiteSpace(sClassName))
         {
-          appendLine.AppendLine("The class name must be specified.");
+          sbErrors.AppendLine("The class name must be specified.");
         }
         if (string.IsNullOrWhiteSpace(sMethodName))
         {
-          appendLine.AppendLine("The method name must be specified.");
+          sbErrors.AppendLine("The method name must be specified.");
         }
-        if (appendLine.Length > 0)
+        if (sbErrors.Length > 0)
         {
           Message.CannotRunTheProduct("Cannot run the launcher in the " + CommandLine.CMDLINE_VALUE_MODE_INVOKE_METHOD + " mode." +
-                                      Environment.NewLine + Environment.NewLine + appendLine);
+                                      Environment.NewLine + Environment.NewLine + sbErrors);
           return Constants.E_INVALIDARG;
         }
         return LoadAndRun_Invoke_Managed(sAssemblyName, sAssemblyFile, sClassName, sMethodName, appdomain, env);
@@ -130,14 +130,14 @@ namespace JetBrains.Launcher.Msil
           string.Equals(sTarget, CommandLine.CMDLINE_VALUE_NATIVE_DLIB_TARGET, StringComparison.InvariantCultureIgnoreCase) ||
           string.Equals(sTarget, CommandLine.CMDLINE_VALUE_NATIVE_SLIB_TARGET, StringComparison.InvariantCultureIgnoreCase))
       {
-        appendLine.AppendLine(string.Format("The managed launcher does not support the {0} execution target because it is a native target.", sTarget));
+        sbErrors.AppendLine(string.Format("The managed launcher does not support the {0} execution target because it is a native target.", sTarget));
       }
       else
       {
-        appendLine.AppendLine(string.Format("The managed launcher does not support the {0} execution target because it is not a known target.", sTarget));
+        sbErrors.AppendLine(string.Format("The managed launcher does not support the {0} execution target because it is not a known target.", sTarget));
       }
       Message.CannotRunTheProduct("Cannot run the launcher in the " + CommandLine.CMDLINE_VALUE_MODE_INVOKE_METHOD + " mode." +
-                                  Environment.NewLine + Environment.NewLine + appendLine);
+                                  Environment.NewLine + Environment.NewLine + sbErrors);
       return Constants.E_INVALIDARG;
     }
 
@@ -180,8 +180,7 @@ namespace JetBrains.Launcher.Msil
       }
       if (string.Equals(sMode, CommandLine.CMDLINE_VALUE_MODE_INVOKE_METHOD, StringComparison.InvariantCultureIgnoreCase))
       {
-        var hr = LoadAndRun(env);
-        return hr;
+        return LoadAndRun(env);
       }
       Message.CannotRunTheProduct("Unsupported launcher mode “" + sMode + "”.");
       return Constants.E_INVALIDARG;
