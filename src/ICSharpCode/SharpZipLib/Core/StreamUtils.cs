@@ -11,7 +11,7 @@ namespace ICSharpCode.SharpZipLib.Core
 	{
 		public static void ReadFully(System.IO.Stream stream, byte[] buffer)
 		{
-			StreamUtils.ReadFully(stream, buffer, 0, buffer.Length);
+			ReadFully(stream, buffer, 0, buffer.Length);
 		}
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static void ReadFully(System.IO.Stream stream, byte[] buffer, int offset, int count)
@@ -36,15 +36,15 @@ namespace ICSharpCode.SharpZipLib.Core
 			}
 			while (count > 0)
 			{
-				int num = stream.Read(buffer, offset, count);
+				int bytesRead = stream.Read(buffer, offset, count);
 				// A Read that returns zero means the stream ended before count bytes arrived, so a
 				// short read is treated as an error rather than returned as a partial result.
-				if (num <= 0)
+				if (bytesRead <= 0)
 				{
 					throw new System.IO.EndOfStreamException();
 				}
-				offset += num;
-				count -= num;
+				offset += bytesRead;
+				count -= bytesRead;
 			}
 		}
 		public static void Copy(System.IO.Stream source, System.IO.Stream destination, byte[] buffer)
@@ -65,20 +65,20 @@ namespace ICSharpCode.SharpZipLib.Core
 			{
 				throw new ArgumentException("Buffer is too small", "buffer");
 			}
-			bool flag = true;
-			while (flag)
+			bool copying = true;
+			while (copying)
 			{
-				int num = source.Read(buffer, 0, buffer.Length);
-				if (num > 0)
+				int bytesRead = source.Read(buffer, 0, buffer.Length);
+				if (bytesRead > 0)
 				{
-					destination.Write(buffer, 0, num);
+					destination.Write(buffer, 0, bytesRead);
 				}
 				else
 				{
 					// The destination is flushed once, only after a zero-length read marks the end
 					// of the source, and it is left open.
 					destination.Flush();
-					flag = false;
+					copying = false;
 				}
 			}
 		}

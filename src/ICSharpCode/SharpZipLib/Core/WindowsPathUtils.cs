@@ -18,19 +18,19 @@ namespace ICSharpCode.SharpZipLib.Core
 				{
 					if (path.Length > 1 && (path[1] == '\\' || path[1] == '/'))
 					{
-						int num = 2;
-						int num2 = 2;
+						int index = 2;
+						int elements = 2;
 						// The loop stops at the second separator after the leading pair. For
-						// \\srv\sh\x it stops with num at 8, which becomes 9 after the increment,
+						// \\srv\sh\x it stops with index at 8, which becomes 9 after the increment,
 						// so the result is x.
-						while (num < path.Length && ((path[num] != '\\' && path[num] != '/') || --num2 > 0))
+						while (index < path.Length && ((path[index] != '\\' && path[index] != '/') || --elements > 0))
 						{
-							num++;
+							index++;
 						}
-						num++;
-						if (num < path.Length)
+						index++;
+						if (index < path.Length)
 						{
-							result = path.Substring(num);
+							result = path.Substring(index);
 						}
 						else
 						{
@@ -40,13 +40,13 @@ namespace ICSharpCode.SharpZipLib.Core
 				}
 				else if (path.Length > 1 && path[1] == ':')
 				{
-					int num2 = 2;
+					int dropCount = 2;
 					if (path.Length > 2 && (path[2] == '\\' || path[2] == '/'))
 					{
-						num2++;
+						dropCount++;
 					}
 					// C:\dir drops three chars to give dir, and C:dir drops two to give dir.
-					result = result.Remove(0, num2);
+					result = result.Remove(0, dropCount);
 				}
 			}
 			return result;
