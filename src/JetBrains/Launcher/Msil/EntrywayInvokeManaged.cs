@@ -23,22 +23,22 @@ namespace JetBrains.Launcher.Msil
 			{
 				0ul
 			};
-			object obj = staticMethod.Invoke(null, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, args, CultureInfo.InvariantCulture);
-			if (obj == null || obj == Missing.Value)
+			object result = staticMethod.Invoke(null, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic, null, args, CultureInfo.InvariantCulture);
+			if (result == null || result == Missing.Value)
 			{
 				return Constants.S_OK;
 			}
-			if (obj is uint)
+			if (result is uint)
 			{
-				return (uint)obj;
+				return (uint)result;
 			}
 			// An int keeps its bits, so -1 becomes 0xFFFFFFFF. Other types go through
 			// Convert.ToUInt32, which throws for negative or too-large values.
-			if (obj is int)
+			if (result is int)
 			{
-				return (uint)((int)obj);
+				return (uint)((int)result);
 			}
-			return Convert.ToUInt32(obj);
+			return Convert.ToUInt32(result);
 		}
 	}
 }
